@@ -1,0 +1,18 @@
+namespace IgcReadCore.Logging
+{
+    public enum LogTarget
+    {
+        /// <summary>
+        /// ZALVEVIA-ban megjelenjen
+        /// </summary>
+        ZALVEVIA = 0,
+        /// <summary>
+        /// Taskerben jelenjen meg
+        /// </summary>
+        Tasker = 1,
+        /// <summary>
+        /// Mindkét helyen jelenjen meg
+        /// </summary>
+        Both = 2
+    }
+}
