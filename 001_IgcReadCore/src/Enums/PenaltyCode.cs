@@ -10,6 +10,8 @@ namespace IgcReadCore.Enums
         [Display(Name = "Szektorhiba")]
         SectorError,
         [Display(Name = "Hiányos vagy érvénytelen deklaráció")]
-        IncompleteOrInvalidDeclaration
+        IncompleteOrInvalidDeclaration,
+        [Display(Name = "Légtérsértés")]
+        AirSpace
     }
 }

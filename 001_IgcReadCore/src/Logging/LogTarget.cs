@@ -13,6 +13,14 @@ namespace IgcReadCore.Logging
         /// <summary>
         /// Mindkét helyen jelenjen meg
         /// </summary>
-        Both = 2
+        Both = 2,
+        /// <summary>
+        /// A kiértékelés lépéseinél jelenjen meg
+        /// </summary>
+        Evaluator = 3,
+        /// <summary>
+        /// A Connector (TaskIt) lépéseinél jelenjen meg
+        /// </summary>
+        Connector = 4
     }
 }
