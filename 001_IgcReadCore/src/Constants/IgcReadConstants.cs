@@ -35,7 +35,7 @@ namespace IgcReadCore.Constants
 
 
         /// <summary>
-        /// No code shown reads these remaining values.
+        /// TaskerCore's IgcWriter writes the evaluated task with these values.
         /// </summary>
         public const string LCU = "LCU::";
         public const string LSEEYOU = "LSEEYOU";

@@ -10,8 +10,6 @@ using TaskerCore.Enumerations.Converters;
 using System.Threading.Tasks;
 using TaskerCore.Exceptions.Penalties;
 using RALDATRO.Modules.NortefenTasker.Connector.Exceptions.Penalties;
-using TaskerCore.Helpers.DynamicProgramming;
-using SplineClass;
 using Newtonsoft.Json;
 using TaskerCore.Constants;
 using IgcReadCore.Logging;
