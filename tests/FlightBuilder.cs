@@ -27,7 +27,7 @@ namespace Tests
             };
             if (withEnl)
                 lines.Add("I013638ENL");
-            lines.Add("C150723080000150723000" + (task.Length - 2).ToString("00"));
+            lines.Add("C1507230800001507230001" + (task.Length - 2).ToString("00"));
             lines.Add("C0000000N00000000E");
             for (int i = 0; i < task.Length; i++)
                 lines.Add("C" + Coordinates(task[i]) + (i == 0 ? "Start" : i == task.Length - 1 ? "Finish" : "TP" + i));
