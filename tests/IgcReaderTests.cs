@@ -66,6 +66,13 @@ namespace Tests
         }
 
         [Fact]
+        public void FixIntervalCountsTheWholeTrackWhenItNeverClimbs50m()
+        {
+            string[] ground = Array.ConvertAll(Log(), line => line.StartsWith("B") ? line.Substring(0, 25) + "0010000100" + line.Substring(35) : line);
+            Assert.Equal(10, new IgcReader().ParseIgc(ground).Info.FixInterval);
+        }
+
+        [Fact]
         public void FileIsReadAsLatin1()
         {
             string path = Path.GetTempFileName();

@@ -147,6 +147,17 @@ namespace Tests
         }
 
         [Fact]
+        public async Task FreeDistanceKeepsTheTurnsOfAFlightAlongAMeridian()
+        {
+            // Fixes on one meridian are collinear, so their triangle areas are zero.
+            double[][] task = { FlightBuilder.Home, new[] { 47.9, 19.0 }, FlightBuilder.Home };
+            TaskItResult result = await TaskIt(FlightBuilder.Lines(task, new[] { task[0], task[1], new[] { 47.6, 19.0 }, new[] { 48.2, 19.0 }, task[2] }));
+
+            Assert.Equal(DistanceType.Free, result.DistanceType);
+            Assert.Equal(216.8, result.Distance);
+        }
+
+        [Fact]
         public async Task EngineRunEndsTheFlightAtTheFixBeforeIt()
         {
             string[] lines = FlightBuilder.Lines(Triangle, Triangle, engineFrom: 4800);

@@ -287,16 +287,15 @@ namespace IgcReadCore
                     break;
                 i++;
             }
-            // If no fix climbs 50 m, i equals the fix count, and First() on the empty sequence
-            // throws.
-            var toProcess = toBeReturned.Fixes.Skip(i);
+            // If no fix climbs 50 m, the whole track is counted.
+            var toProcess = toBeReturned.Fixes.Skip(i < toBeReturned.Fixes.Count ? i : 0);
             var lastFixTime = toProcess.First().TimeUTC;
             var valuesByInterval = new Dictionary<int, int>();
             foreach (var fix in toProcess)
             {
-                // Seconds is only the seconds part, so a 75 s gap counts as 15 and a 60 s gap
-                // counts as 0. The first fix always adds one 0.
-                var interval = (fix.TimeUTC - lastFixTime).Seconds;
+                // Whole seconds of the gap, so a 75 s gap counts as 75. The first fix always adds
+                // one 0.
+                var interval = (int)(fix.TimeUTC - lastFixTime).TotalSeconds;
                 if (valuesByInterval.ContainsKey(interval))
                     valuesByInterval[interval]++;
                 else

@@ -46,6 +46,9 @@ namespace TaskerCore.Evaluator
             IgcFix[] F4 = new IgcFix[fixList.Count];
             IgcFix lastBestFix = new IgcFix();
             double bestDistance = 0;
+            // The parallel iterations share max, bestFix, bestDistance and lastBestFix, so each
+            // compare and set is done under this lock.
+            object sync = new object();
 
             Guid guid = Guid.NewGuid();
             IgcFix firstFixOfLog = fixList.First();
@@ -67,10 +70,13 @@ namespace TaskerCore.Evaluator
                 Parallel.For(0, (int)i, (j, state) =>
                 {
                     double g1 = D0[j] + (fixList[(int)j].Point).Distance(fix.Point);
-                    if (g1 > max)
+                    lock (sync)
                     {
-                        max = g1;
-                        bestFix = fixList[(int)j];
+                        if (g1 > max)
+                        {
+                            max = g1;
+                            bestFix = fixList[(int)j];
+                        }
                     }
                 });
                 D1[i] = max;
@@ -84,10 +90,13 @@ namespace TaskerCore.Evaluator
                 Parallel.For(0, (int)i, j =>
                 {
                     double g2 = D1[j] + (fixList[j].Point).Distance(fix.Point);
-                    if (g2 > max)
+                    lock (sync)
                     {
-                        max = g2;
-                        bestFix = fixList[j];
+                        if (g2 > max)
+                        {
+                            max = g2;
+                            bestFix = fixList[j];
+                        }
                     }
                 });
                 D2[i] = max;
@@ -101,10 +110,13 @@ namespace TaskerCore.Evaluator
                 Parallel.For(0, (int)i, j =>
                 {
                     double g3 = D2[j] + (fixList[j].Point).Distance(fix.Point);
-                    if (g3 > max)
+                    lock (sync)
                     {
-                        max = g3;
-                        bestFix = fixList[j];
+                        if (g3 > max)
+                        {
+                            max = g3;
+                            bestFix = fixList[j];
+                        }
                     }
                 });
                 D3[i] = max;
@@ -118,10 +130,13 @@ namespace TaskerCore.Evaluator
                 Parallel.For(0, (int)i, j =>
                 {
                     double g4 = D3[j] + (fixList[j].Point).Distance(fix.Point);
-                    if (g4 > max)
+                    lock (sync)
                     {
-                        max = g4;
-                        bestFix = fixList[j];
+                        if (g4 > max)
+                        {
+                            max = g4;
+                            bestFix = fixList[j];
+                        }
                     }
                 });
                 D4[i] = max;
@@ -136,10 +151,13 @@ namespace TaskerCore.Evaluator
                     =>
                 {
                     double m5 = D4[i] + fix.Point.Distance(lastFixOfLog.Point);
-                    if (m5 > bestDistance)
+                    lock (sync)
                     {
-                        bestDistance = m5;
-                        lastBestFix = fix;
+                        if (m5 > bestDistance)
+                        {
+                            bestDistance = m5;
+                            lastBestFix = fix;
+                        }
                     }
                 });
 
@@ -710,7 +728,7 @@ namespace TaskerCore.Evaluator
                 {
                     break;
                 }
-                WaypointInteraction circlingEnter = toBeReturned.First(e => e.Direction == InteractionDirection.Enter && e.Fix.Index > circlingLeave.Fix.Index);
+                WaypointInteraction circlingEnter = toBeReturned.First(e => e.Direction == InteractionDirection.Enter && e.Fix.Index > circlingLeave.Fix.Index && e.Fix.TimeUTC < circlingLeave.Fix.TimeUTC.AddSeconds(45.0) && circlingLeave.WithPenalty == e.WithPenalty);
                 toBeReturned.Remove(circlingLeave);
                 toBeReturned.Remove(circlingEnter);
             }

@@ -98,7 +98,7 @@ namespace TaskerCore.Evaluator
 
         /// <summary>
         /// Heron's formula on the three pairwise distances. Collinear fixes give an area of zero,
-        /// so they are removed first.
+        /// also where rounding makes the product slightly negative, so they are removed first.
         /// </summary>
         private double ComputeArea(IgcFix pointBefore, IgcFix point, IgcFix pointAfter)
         {
@@ -107,7 +107,7 @@ namespace TaskerCore.Evaluator
             double distPointAfter = point.Point.Distance(pointAfter.Point);
 
             double semiPerim = (distBeforePoint + distBeforeAfter + distPointAfter) / 2;
-            return Math.Sqrt(semiPerim * (semiPerim - distBeforePoint) * (semiPerim - distBeforeAfter) * (semiPerim - distPointAfter));
+            return Math.Sqrt(Math.Max(0, semiPerim * (semiPerim - distBeforePoint) * (semiPerim - distBeforeAfter) * (semiPerim - distPointAfter)));
         }
     }
 }
