@@ -32,22 +32,22 @@ namespace IgcReadCore
             {
                 // This is a separate if, not part of the else-if chain. An "A" line can never
                 // match the later prefixes, so the result is the same either way.
-                if (line.StartsWith("A"))
+                if (line.StartsWith(Constants.IgcReadConstants.FirstLinePrefix))
                     ParseFirstLine(line);
 
-                if (line.StartsWith("HF"))
+                if (line.StartsWith(Constants.IgcReadConstants.BasicInfoPrefix))
                     ParseBasicData(line);
 
-                else if (line.StartsWith("C"))
+                else if (line.StartsWith(Constants.IgcReadConstants.DeclarationPrefix))
                     declarationLines.Add(line);
 
-                else if (line.StartsWith("B"))
+                else if (line.StartsWith(Constants.IgcReadConstants.FixPrefix))
                     ParseLog(line);
 
-                else if (line.StartsWith("I"))
+                else if (line.StartsWith(Constants.IgcReadConstants.ExtensionPrefix))
                     ParseIRecord(line);
 
-                else if (line.StartsWith("G"))
+                else if (line.StartsWith(Constants.IgcReadConstants.ValidationPrefix))
                     ParseGRecord(line);
             }
             // The fix interval is worked out after the loop because it needs every fix. If the
@@ -61,8 +61,6 @@ namespace IgcReadCore
 
         public IgcFile ParseIgc(string filePath)
         {
-            IgcFile toBeReturned = new IgcFile();
-
             // Lines are decoded as ISO-8859-1, so every byte maps to one character and accented
             // header text never fails to decode.
             using (StreamReader sr = new StreamReader(filePath, Encoding.GetEncoding("iso-8859-1")))
@@ -74,9 +72,8 @@ namespace IgcReadCore
                 {
                     linesOfFile.Add(currentLine);
                 }
-                toBeReturned = ParseIgc(linesOfFile.ToArray());
+                return ParseIgc(linesOfFile.ToArray());
             }
-            return toBeReturned;
         }
         private void ParseFirstLine(string line)
         {
@@ -223,8 +220,7 @@ namespace IgcReadCore
             toAdd.PressureAltitude = Convert.ToInt32(line.Substring(24, 5));
             int gpsAltitude = Convert.ToInt32(line.Substring(29, 5));
 
-            GlobalPoint loc = new GlobalPoint(ConvertLatitude(latitudeString), ConvertLongitude(longitudeString), gpsAltitude);
-            toAdd.Point = loc;
+            toAdd.Point = new GlobalPoint(ConvertLatitude(latitudeString), ConvertLongitude(longitudeString), gpsAltitude);
 
             if (toBeReturned.Info.ENLCapable)
             {
@@ -326,8 +322,7 @@ namespace IgcReadCore
                 mm = line.Substring(7, 2);
                 yy = line.Substring(9, 2);
             }
-            DateTime temp = new DateTime(Convert.ToInt32("20" + yy), Convert.ToInt32(mm), Convert.ToInt32(dd));
-            toBeReturned.Info.DateOfFlight = temp;
+            toBeReturned.Info.DateOfFlight = new DateTime(Convert.ToInt32("20" + yy), Convert.ToInt32(mm), Convert.ToInt32(dd));
         }
         /// <summary>
         /// ffmmmmmN/Sddmmmmm // decimálissal

@@ -53,7 +53,7 @@ namespace IgcReadCore.Data
             set { this.latitudeAngle = value; }
         }
         /// <summary>
-        /// Latitude in Decrimal Degrees.
+        /// Latitude in Decimal Degrees.
         /// </summary>
         public double Latitude
         {

@@ -24,8 +24,7 @@ namespace IgcReadCore.Data
 
         public DateTime UTCTimeOfDeclaration { get; set; }
         /// <summary>
-        /// The most common gap between fixes in seconds, counting only the seconds part of each
-        /// gap.
+        /// The most common gap between fixes, in whole seconds.
         /// </summary>
         public int FixInterval { get; set; }
 
