@@ -476,7 +476,7 @@ namespace TaskerCore.Evaluator
             result.SpeedOrDistance = SpeedOrDistanceFlight.Speed;
             // A task distance above 1250, in the units TaskDistance uses, is rejected as a logger
             // error.
-            if (result.TaskDistance > 1250)
+            if (result.TaskDistance > CommonConstants.UnrealisticDistance)
             {
                 throw new LoggerErrorException();
             }
@@ -581,17 +581,17 @@ namespace TaskerCore.Evaluator
         {
             FlightTaskCompletion completion = new FlightTaskCompletion(task);
             int maxError = 80 * fixInterval;
-            IOrderedEnumerable<IgcFix> possibleStarts = fixList.Where(fix => fix.Point.DistanceOnSphere(task.Start.Point) < 3500 + maxError).OrderBy(fix => fix.Index);
+            IOrderedEnumerable<IgcFix> possibleStarts = fixList.Where(fix => fix.Point.DistanceOnSphere(task.Start.Point) < CommonConstants.StartPenaltyRadius + maxError).OrderBy(fix => fix.Index);
             completion.StartCompletion.Interactions.AddRange(FindInteractionsOfWaypoint(task.Start, possibleStarts, true));
             // A start is a departure from the start zone, so only leave crossings are kept. A
             // finish is an arrival, so only enter crossings are kept.
             completion.StartCompletion.Interactions = completion.StartCompletion.Interactions.Where(i => i.Direction == InteractionDirection.Leave).ToList();
-            IOrderedEnumerable<IgcFix> possibleFinishes = fixList.Where(fix => fix.Point.DistanceOnSphere(task.Finish.Point) < 1000 + maxError).OrderBy(fix => fix.Index);
+            IOrderedEnumerable<IgcFix> possibleFinishes = fixList.Where(fix => fix.Point.DistanceOnSphere(task.Finish.Point) < CommonConstants.PenaltyRadius + maxError).OrderBy(fix => fix.Index);
             completion.FinishCompletion.Interactions.AddRange(FindInteractionsOfWaypoint(task.Finish, possibleFinishes, false));
             completion.FinishCompletion.Interactions = completion.FinishCompletion.Interactions.Where(i => i.Direction == InteractionDirection.Enter).ToList();
             foreach (var tp in task.Turnpoints)
             {
-                IOrderedEnumerable<IgcFix> tpFixes = fixList.Where(fix => fix.Point.DistanceOnSphere(tp.Point) < 1000 + maxError).OrderBy(fix => fix.Index);
+                IOrderedEnumerable<IgcFix> tpFixes = fixList.Where(fix => fix.Point.DistanceOnSphere(tp.Point) < CommonConstants.PenaltyRadius + maxError).OrderBy(fix => fix.Index);
                 List<WaypointInteraction> tpInteractions = FindInteractionsOfWaypoint(tp, tpFixes);
                 completion.TurnpointCompletions.Single(tcp => tcp.Point.Id == tp.Id).Interactions = tpInteractions;
             }
@@ -649,19 +649,19 @@ namespace TaskerCore.Evaluator
             if (!isStart)
             {
                 insideZone = (from fix in nearbyFixes
-                              where fix.Point.Distance(@from.Point) <= 500
+                              where fix.Point.Distance(@from.Point) <= CommonConstants.CylinderRadius
                               select fix).ToList();
                 insidePenaltyZone = (from fix in nearbyFixes
-                                     where fix.Point.Distance(@from.Point) <= 1000
+                                     where fix.Point.Distance(@from.Point) <= CommonConstants.PenaltyRadius
                                      select fix).ToList();
             }
             else
             {
                 insideZone = (from fix in nearbyFixes
-                              where fix.Point.Distance(@from.Point) <= 3000
+                              where fix.Point.Distance(@from.Point) <= CommonConstants.StartCylinderRadius
                               select fix).ToList();
                 insidePenaltyZone = (from fix in nearbyFixes
-                                     where fix.Point.Distance(@from.Point) <= 3500
+                                     where fix.Point.Distance(@from.Point) <= CommonConstants.StartPenaltyRadius
                                      select fix).ToList();
             }
 
@@ -778,7 +778,7 @@ namespace TaskerCore.Evaluator
             }
 
             // A task whose start and finish are less than 25000 apart is marked closed.
-            if (args.Igc.DeclaredTask.Start.Point.Distance(args.Igc.DeclaredTask.Finish.Point) < 25000d)
+            if (args.Igc.DeclaredTask.Start.Point.Distance(args.Igc.DeclaredTask.Finish.Point) < CommonConstants.ClosedTrackDistance)
             {
                 args.Igc.DeclaredTask.TrackType = IgcReadCore.Enums.ClosedOrOpenTrack.Closed;
             }
@@ -795,11 +795,11 @@ namespace TaskerCore.Evaluator
                 }
                 // ENLLimit is static shared state, and every later crossing search reads it. An
                 // engine-equipped glider gets the stricter limit of 300; others get 1000.
-                CommonConstants.ENLLimit = 300;
+                CommonConstants.ENLLimit = CommonConstants.ENLLimitOn;
             }
             else
             {
-                CommonConstants.ENLLimit = 1000;
+                CommonConstants.ENLLimit = CommonConstants.ENLLimitOff;
             }
             List<Option> allOptions = new List<Option>();
             foreach (WaypointInteraction start in completionOfTask.StartCompletion.Interactions)

@@ -2,6 +2,7 @@ using IgcReadCore.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using TaskerCore.Constants;
 using TaskerCore.Enumerations;
 using TaskerCore.Helpers;
 
@@ -20,9 +21,9 @@ namespace TaskerCore.Models {
         public double DistanceTypeCoefficient {
             get {
                 if (DistanceType == GoalOrFreeDistance.Goal) {
-                    return 1.0;
+                    return CommonConstants.GoalOrFreeDistance.Goal;
                 } else if (DistanceType == GoalOrFreeDistance.Free) {
-                    return 0.9;
+                    return CommonConstants.GoalOrFreeDistance.Free;
                 }
 
                 // Any distance type other than goal or free scores nothing.

@@ -1,5 +1,6 @@
 using IgcReadCore.Data;
 using System;
+using TaskerCore.Constants;
 
 namespace TaskerCore.Models {
     public class EvaluationWaypointCompletion {
@@ -12,7 +13,7 @@ namespace TaskerCore.Models {
                 if (ChosenInteraction != null) {
                     // Each penalised interaction costs 50 points. A null WithPenalty counts as no
                     // penalty.
-                    return (ChosenInteraction.WithPenalty == true ? 1 : 0) * 50;
+                    return (ChosenInteraction.WithPenalty == true ? 1 : 0) * CommonConstants.SectorPenalty;
                 } else {
                     return 0;
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using IgcReadCore.Data;
+using TaskerCore.Constants;
 using TaskerCore.Enumerations;
 
 namespace TaskerCore.Models
@@ -22,7 +23,7 @@ namespace TaskerCore.Models
         {
             N = flightResult.DistanceTypeCoefficient;
             // Closed tracks score factor 1, open ones 0.8.
-            M = declaredTask.TrackType == IgcReadCore.Enums.ClosedOrOpenTrack.Closed ? 1 : 0.8;
+            M = declaredTask.TrackType == IgcReadCore.Enums.ClosedOrOpenTrack.Closed ? CommonConstants.ClosedOrOpenTrack.Closed : CommonConstants.ClosedOrOpenTrack.Open;
             D = distance ?? flightResult.TaskDistance;
             I = handicap;
             V = flightResult.SpeedOrDistance == SpeedOrDistanceFlight.Speed ? (speed ?? flightResult.Speed) : 0;
@@ -32,8 +33,8 @@ namespace TaskerCore.Models
 
         public PointCalculatorAgruments(bool isCelTav, bool isZartPalya, double distance, int? deltaH, double handicap, DateTime start, DateTime? finish, int sumOfPenalties)
         {
-            N = isCelTav ? 1 : 0.9;
-            M = isZartPalya ? 1 : 0.8;
+            N = isCelTav ? CommonConstants.GoalOrFreeDistance.Goal : CommonConstants.GoalOrFreeDistance.Free;
+            M = isZartPalya ? CommonConstants.ClosedOrOpenTrack.Closed : CommonConstants.ClosedOrOpenTrack.Open;
             D = distance;
             I = handicap;
             if (finish != null)
