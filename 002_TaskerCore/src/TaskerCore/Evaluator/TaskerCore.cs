@@ -69,13 +69,13 @@ namespace TaskerCore.Evaluator
                 IgcFix bestFix = new IgcFix();
                 Parallel.For(0, (int)i, (j, state) =>
                 {
-                    double g1 = D0[j] + (fixList[(int)j].Point).Distance(fix.Point);
+                    double g1 = D0[j] + (fixList[j].Point).Distance(fix.Point);
                     lock (sync)
                     {
                         if (g1 > max)
                         {
                             max = g1;
-                            bestFix = fixList[(int)j];
+                            bestFix = fixList[j];
                         }
                     }
                 });
@@ -278,8 +278,7 @@ namespace TaskerCore.Evaluator
                     PointCalculatorAgruments calculatorAgruments = new PointCalculatorAgruments(declaredTask, goalDistanceOutlandingResult, handicap, null, null);
                     goalDistanceOutlandingScore = pointCalculator.CalculateZALVEVIAPoint(calculatorAgruments).FinalScore;
                     goalDistanceOutlandingResult.SetScore(goalDistanceOutlandingScore);
-                    string text = isFreeDistanceAllowed ? ", ellenőrzés szabad távként..." : "!";
-                    logger.Success("Céltáv kiértékelve" + text);
+                    logger.Success("Céltáv kiértékelve" + (isFreeDistanceAllowed ? ", ellenőrzés szabad távként..." : "!"));
                 }
                 else if (isFreeDistanceAllowed)
                 {
@@ -339,14 +338,14 @@ namespace TaskerCore.Evaluator
             // If any turnpoint has no entry, the Cartesian product is empty, no combination
             // survives, and Turnpoints ends up as an empty list.
             var combinations = listsOfCandidates.CartesianProduct<EvaluationWaypointCompletion>();
-            List<List<EvaluationWaypointCompletion>> temp = new List<List<EvaluationWaypointCompletion>>();
+            List<List<EvaluationWaypointCompletion>> orderedTasks = new List<List<EvaluationWaypointCompletion>>();
             foreach (IEnumerable<EvaluationWaypointCompletion> possibleTask in combinations)
             {
                 // A combination is kept only if its fix indices strictly increase in turnpoint
                 // order, so the turnpoints are taken in the declared sequence. Because i starts at
                 // 0, a rounding at fix index 0 or below is never accepted.
                 int i = 0;
-                bool flag = true;
+                bool inOrder = true;
                 foreach (EvaluationWaypointCompletion enter in possibleTask)
                 {
                     if (enter.ChosenInteraction.Fix.Index > i)
@@ -354,12 +353,12 @@ namespace TaskerCore.Evaluator
                         i = enter.ChosenInteraction.Fix.Index;
                         continue;
                     }
-                    flag = false;
+                    inOrder = false;
                     break;
                 }
-                if (flag)
+                if (inOrder)
                 {
-                    temp.Add(possibleTask.ToList());
+                    orderedTasks.Add(possibleTask.ToList());
                     continue;
                 }
             }
@@ -367,17 +366,17 @@ namespace TaskerCore.Evaluator
             // and keep ties.
             int minSectorPenalty = int.MaxValue;
             List<List<EvaluationWaypointCompletion>> minSectorPenaltyPoints = new List<List<EvaluationWaypointCompletion>>();
-            foreach (var possibleTask in temp)
+            foreach (var possibleTask in orderedTasks)
             {
-                int g = possibleTask.Select(i => i.SectorPenalty).Sum();
-                if (g <= minSectorPenalty)
+                int sectorPenalty = possibleTask.Select(i => i.SectorPenalty).Sum();
+                if (sectorPenalty <= minSectorPenalty)
                 {
-                    if (g < minSectorPenalty)
+                    if (sectorPenalty < minSectorPenalty)
                     {
                         minSectorPenaltyPoints.Clear();
                     }
                     minSectorPenaltyPoints.Add(possibleTask);
-                    minSectorPenalty = g;
+                    minSectorPenalty = sectorPenalty;
                 }
             }
             // Tie-break among the least-penalised combinations: pick the smallest sum of fix
@@ -413,25 +412,25 @@ namespace TaskerCore.Evaluator
         {
             int finishIndex = finish != null ? finish.Fix.Index : int.MaxValue;
             IEnumerable<IgcFix> modifiedList = fixList.Where(fix => fix.Index >= start.Fix.Index && fix.Index <= finishIndex);
-            List<IgcFix> DouglasResult = new List<IgcFix>(modifiedList);
+            List<IgcFix> simplifiedTrack = new List<IgcFix>(modifiedList);
             // The track is thinned to 20% of its fixes, rounded. For example, 1000 fixes become
             // 200. This keeps the quadratic Find5Points affordable.
-            int pointLimit = Convert.ToInt32(Math.Round(DouglasResult.Count * 0.2));
+            int pointLimit = Convert.ToInt32(Math.Round(simplifiedTrack.Count * 0.2));
             var VW = new VisvalingamWhyatt(logger);
-            DouglasResult = VW.DoAlgorithm(DouglasResult, pointLimit);
+            simplifiedTrack = VW.DoAlgorithm(simplifiedTrack, pointLimit);
             // The declared start is put in front so every chain begins there. Index 1 gives it the
             // first position among the index filters below.
-            DouglasResult.Insert(0, new IgcFix { Point = originalTask.Start.Point, Index = 1 });
+            simplifiedTrack.Insert(0, new IgcFix { Point = originalTask.Start.Point, Index = 1 });
 
             if (addDeclaredFinishPoint)
             {
                 // The declared finish gets index int.MaxValue so it is always the last element and
                 // passes every "greater than" index filter.
-                DouglasResult.Add(new IgcFix { Point = originalTask.Finish.Point, Index = int.MaxValue });
+                simplifiedTrack.Add(new IgcFix { Point = originalTask.Finish.Point, Index = int.MaxValue });
             }
 
             logger.Info("AAT fordulópontok keresése...", LogTarget.Evaluator);
-            List<IgcFix> aatCenters = Find5Points(DouglasResult);
+            List<IgcFix> aatCenters = Find5Points(simplifiedTrack);
             // Each search region is a 1000 circle around a rough turnpoint. It is limited to fixes
             // between the neighbouring rough turnpoints, which keeps the refined points in the
             // same order.
@@ -463,15 +462,15 @@ namespace TaskerCore.Evaluator
             }
 
 
-            DouglasResult = Find5Points(AATCloseFixes);
+            simplifiedTrack = Find5Points(AATCloseFixes);
             // A first turnpoint that is the start crossing fix itself is swapped for the next fix
             // in the log. The fix at start index + 1 must exist exactly once, or Single throws.
-            if (DouglasResult.First().Index == start.Fix.Index)
+            if (simplifiedTrack.First().Index == start.Fix.Index)
             {
-                DouglasResult.Remove(DouglasResult.First());
-                DouglasResult.Insert(0, fixList.Single(fix => fix.Index == start.Fix.Index + 1));
+                simplifiedTrack.Remove(simplifiedTrack.First());
+                simplifiedTrack.Insert(0, fixList.Single(fix => fix.Index == start.Fix.Index + 1));
             }
-            EvaluationResult result = new EvaluationResult(originalTask.Start, start, DouglasResult, originalTask.Finish, finish);
+            EvaluationResult result = new EvaluationResult(originalTask.Start, start, simplifiedTrack, originalTask.Finish, finish);
             result.DistanceType = GoalOrFreeDistance.Free;
             result.SpeedOrDistance = SpeedOrDistanceFlight.Speed;
             // A task distance above 1250, in the units TaskDistance uses, is rejected as a logger
@@ -625,11 +624,11 @@ namespace TaskerCore.Evaluator
             // dropped. OrderByDescending buffers its input, so removing from finish while looping
             // is safe.
             IEnumerable<WaypointInteraction> possibleOutlandings = finish.Where(f => landingTime - f.Fix.TimeUTC < TimeSpan.FromMinutes(10.0));
-            foreach (var fff in possibleOutlandings.OrderByDescending(f => f.Fix.TimeUTC))
+            foreach (var possibleOutlanding in possibleOutlandings.OrderByDescending(f => f.Fix.TimeUTC))
             {
-                if (possibleOutlandings.Any(f => f.Fix.TimeUTC < fff.Fix.TimeUTC && f.Fix.TimeUTC > fff.Fix.TimeUTC - TimeSpan.FromMinutes(3.0) && f.WithPenalty == fff.WithPenalty))
+                if (possibleOutlandings.Any(f => f.Fix.TimeUTC < possibleOutlanding.Fix.TimeUTC && f.Fix.TimeUTC > possibleOutlanding.Fix.TimeUTC - TimeSpan.FromMinutes(3.0) && f.WithPenalty == possibleOutlanding.WithPenalty))
                 {
-                    var fs = finish.Single(f => f.Fix.Index == fff.Fix.Index);
+                    var fs = finish.Single(f => f.Fix.Index == possibleOutlanding.Fix.Index);
                     finish.Remove(fs);
                 }
             }
@@ -641,7 +640,7 @@ namespace TaskerCore.Evaluator
         /// finishes and 3000 for starts. The penalty zone is 500 wider. Only nearbyFixes are
         /// checked, so the caller's pre-filter must reach beyond the penalty radius.
         /// </summary>
-        private List<WaypointInteraction> FindInteractionsOfWaypoint(Waypoint from, IEnumerable<IgcFix> nearbyFixes, bool isStart = false)
+        private List<WaypointInteraction> FindInteractionsOfWaypoint(Waypoint waypoint, IEnumerable<IgcFix> nearbyFixes, bool isStart = false)
         {
             List<WaypointInteraction> toBeReturned = new List<WaypointInteraction>();
             List<IgcFix> insideZone = new List<IgcFix>();
@@ -649,19 +648,19 @@ namespace TaskerCore.Evaluator
             if (!isStart)
             {
                 insideZone = (from fix in nearbyFixes
-                              where fix.Point.Distance(@from.Point) <= CommonConstants.CylinderRadius
+                              where fix.Point.Distance(waypoint.Point) <= CommonConstants.CylinderRadius
                               select fix).ToList();
                 insidePenaltyZone = (from fix in nearbyFixes
-                                     where fix.Point.Distance(@from.Point) <= CommonConstants.PenaltyRadius
+                                     where fix.Point.Distance(waypoint.Point) <= CommonConstants.PenaltyRadius
                                      select fix).ToList();
             }
             else
             {
                 insideZone = (from fix in nearbyFixes
-                              where fix.Point.Distance(@from.Point) <= CommonConstants.StartCylinderRadius
+                              where fix.Point.Distance(waypoint.Point) <= CommonConstants.StartCylinderRadius
                               select fix).ToList();
                 insidePenaltyZone = (from fix in nearbyFixes
-                                     where fix.Point.Distance(@from.Point) <= CommonConstants.StartPenaltyRadius
+                                     where fix.Point.Distance(waypoint.Point) <= CommonConstants.StartPenaltyRadius
                                      select fix).ToList();
             }
 
@@ -821,7 +820,7 @@ namespace TaskerCore.Evaluator
                 {
                     Option option = new Option();
                     option.Start = start;
-                    if (lastGoodFix is object && lastGoodFix.Index < finish.Fix.Index)
+                    if (lastGoodFix != null && lastGoodFix.Index < finish.Fix.Index)
                     {
                         option.ENLOutlanding = lastGoodFix;
                     }

@@ -92,7 +92,7 @@ namespace TaskerCore.Evaluator
                 orig = orig.RemoveAt(smallestAreaIndex);
                 n--;
             }
-            logger.Info($"100% kész", uniqueIdForProgress);
+            logger.Info("100% kész", uniqueIdForProgress);
             return orig.ToList();
         }
 

@@ -75,7 +75,7 @@ namespace TaskerCore.Models {
             get {
                 if (SpeedOrDistance == SpeedOrDistanceFlight.Speed) {
                     var startTime = Start.ChosenInteraction.Fix.TimeUTC;
-                    var partialHours = Convert.ToDouble((Finish.ChosenInteraction.Fix.TimeUTC - startTime).TotalHours);
+                    var partialHours = (Finish.ChosenInteraction.Fix.TimeUTC - startTime).TotalHours;
                     // Speed is in km/h over the chosen start and finish fix times. Equal times
                     // give a zero divisor, which yields infinity or NaN.
                     var speed = TaskDistance / partialHours;

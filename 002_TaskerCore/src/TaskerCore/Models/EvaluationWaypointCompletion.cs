@@ -11,9 +11,8 @@ namespace TaskerCore.Models {
         public int SectorPenalty {
             get {
                 if (ChosenInteraction != null) {
-                    // Each penalised interaction costs 50 points. A null WithPenalty counts as no
-                    // penalty.
-                    return (ChosenInteraction.WithPenalty == true ? 1 : 0) * CommonConstants.SectorPenalty;
+                    // Each penalised interaction costs 50 points.
+                    return (ChosenInteraction.WithPenalty ? 1 : 0) * CommonConstants.SectorPenalty;
                 } else {
                     return 0;
                 }
@@ -23,7 +22,7 @@ namespace TaskerCore.Models {
         public int SectorPenaltyCount {
             get {
                 if (ChosenInteraction != null) {
-                    return ChosenInteraction.WithPenalty == true ? 1 : 0;
+                    return ChosenInteraction.WithPenalty ? 1 : 0;
                 } else {
                     return 0;
                 }

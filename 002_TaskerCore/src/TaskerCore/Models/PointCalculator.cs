@@ -41,7 +41,7 @@ namespace TaskerCore.Models
             {
                 // Average speed in distance units per hour; a finish equal to start divides by
                 // zero.
-                var flightH = Convert.ToDouble((finish.Value - start).TotalHours);
+                var flightH = (finish.Value - start).TotalHours;
                 V = distance / flightH;
             }
             else

@@ -18,7 +18,7 @@ namespace TaskerCore.Models
         public WaypointCompletion(Waypoint from, int order)
         {
             Interactions = new List<WaypointInteraction>();
-            Point = @from;
+            Point = from;
             OrderInTask = order;
         }
 
