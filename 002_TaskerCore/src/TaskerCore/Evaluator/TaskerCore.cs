@@ -46,8 +46,9 @@ namespace TaskerCore.Evaluator
             IgcFix[] F4 = new IgcFix[fixList.Count];
             IgcFix lastBestFix = new IgcFix();
             double bestDistance = 0;
-            // The parallel iterations share max, bestFix, bestDistance and lastBestFix, so each
-            // compare and set is done under this lock.
+            // The last stage's iterations share bestDistance and lastBestFix, so each compare and
+            // set is done under this lock. In the earlier stages only the inner loop of one fix
+            // shares its max and bestFix, so it locks an object of its own.
             object sync = new object();
 
             Guid guid = Guid.NewGuid();
@@ -67,10 +68,11 @@ namespace TaskerCore.Evaluator
             {
                 double max = 0;
                 IgcFix bestFix = new IgcFix();
+                object iterationSync = new object();
                 Parallel.For(0, (int)i, (j, state) =>
                 {
                     double g1 = D0[j] + (fixList[j].Point).Distance(fix.Point);
-                    lock (sync)
+                    lock (iterationSync)
                     {
                         if (g1 > max)
                         {
@@ -87,10 +89,11 @@ namespace TaskerCore.Evaluator
             {
                 double max = 0;
                 IgcFix bestFix = new IgcFix();
+                object iterationSync = new object();
                 Parallel.For(0, (int)i, j =>
                 {
                     double g2 = D1[j] + (fixList[j].Point).Distance(fix.Point);
-                    lock (sync)
+                    lock (iterationSync)
                     {
                         if (g2 > max)
                         {
@@ -107,10 +110,11 @@ namespace TaskerCore.Evaluator
             {
                 double max = 0;
                 IgcFix bestFix = new IgcFix();
+                object iterationSync = new object();
                 Parallel.For(0, (int)i, j =>
                 {
                     double g3 = D2[j] + (fixList[j].Point).Distance(fix.Point);
-                    lock (sync)
+                    lock (iterationSync)
                     {
                         if (g3 > max)
                         {
@@ -127,10 +131,11 @@ namespace TaskerCore.Evaluator
             {
                 double max = 0;
                 IgcFix bestFix = new IgcFix();
+                object iterationSync = new object();
                 Parallel.For(0, (int)i, j =>
                 {
                     double g4 = D3[j] + (fixList[j].Point).Distance(fix.Point);
-                    lock (sync)
+                    lock (iterationSync)
                     {
                         if (g4 > max)
                         {
