@@ -725,14 +725,15 @@ namespace TaskerCore.Evaluator
             toBeReturned = toBeReturned.OrderBy(i => i.Fix.Index).ToList();
             // A leave followed by an enter of the same kind within 45 s is treated as circling on
             // the zone edge. Both are removed, and the search repeats until no such pair is left.
+            bool IsCirclingPair(WaypointInteraction l, WaypointInteraction e) => e.Direction == InteractionDirection.Enter && e.Fix.Index > l.Fix.Index && e.Fix.TimeUTC < l.Fix.TimeUTC.AddSeconds(45.0) && l.WithPenalty == e.WithPenalty;
             while (true)
             {
-                WaypointInteraction circlingLeave = toBeReturned.FirstOrDefault(l => l.Direction == InteractionDirection.Leave && toBeReturned.Any(e => e.Direction == InteractionDirection.Enter && e.Fix.Index > l.Fix.Index && e.Fix.TimeUTC < l.Fix.TimeUTC.AddSeconds(45.0) && l.WithPenalty == e.WithPenalty));
+                WaypointInteraction circlingLeave = toBeReturned.FirstOrDefault(l => l.Direction == InteractionDirection.Leave && toBeReturned.Any(e => IsCirclingPair(l, e)));
                 if (circlingLeave is null)
                 {
                     break;
                 }
-                WaypointInteraction circlingEnter = toBeReturned.First(e => e.Direction == InteractionDirection.Enter && e.Fix.Index > circlingLeave.Fix.Index && e.Fix.TimeUTC < circlingLeave.Fix.TimeUTC.AddSeconds(45.0) && circlingLeave.WithPenalty == e.WithPenalty);
+                WaypointInteraction circlingEnter = toBeReturned.First(e => IsCirclingPair(circlingLeave, e));
                 toBeReturned.Remove(circlingLeave);
                 toBeReturned.Remove(circlingEnter);
             }
